@@ -126,11 +126,11 @@ public static class Host
     public static void PickUp(Player player, string itemToken) =>
         player.AddKnownItem(new ItemDrop.ItemData { m_shared = { m_name = itemToken } });
 
-    public static Recipe Recipe() =>
+    public static Recipe WoodenCrossbowRecipe() =>
         ObjectDB.instance!.GetRecipe(PrefabManager.Instance.GetPrefab(ItemName)!.GetComponent<ItemDrop>().m_itemData)!;
 
     public static string RecipeState(Player player) =>
-        $"recipe enabled {Recipe().m_enabled}, known by the player {player.m_knownRecipes.Contains("$item_woodencrossbow")}";
+        $"recipe enabled {WoodenCrossbowRecipe().m_enabled}, known by the player {player.m_knownRecipes.Contains("$item_woodencrossbow")}";
 
     /// <summary>The registered Wooden Crossbow as a player meets it, with names shown in the language.</summary>
     public static string Describe(string language)
@@ -140,7 +140,7 @@ public static class Host
         var shared = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
         var attack = shared.m_attack!;
         var icon = shared.m_icons.FirstOrDefault();
-        var recipe = Recipe();
+        var recipe = WoodenCrossbowRecipe();
         return string.Join(Environment.NewLine,
             $"{localization.Localize(shared.m_name, language)} ({prefab.name})",
             $"  pierce {shared.m_damages.m_pierce}, chop {shared.m_damages.m_chop}, knockback {shared.m_attackForce}, recoil {attack.m_recoilPushback}",

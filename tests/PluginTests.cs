@@ -28,10 +28,10 @@ public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
     public PluginTests(LoadedPlugin loaded)
     {
         _loaded = loaded;
-        Host.Recipe().m_enabled = false;
+        Host.WoodenCrossbowRecipe().m_enabled = false;
     }
 
-    public void Dispose() => Host.Recipe().m_enabled = false;
+    public void Dispose() => Host.WoodenCrossbowRecipe().m_enabled = false;
 
     private BepInEx.Configuration.ConfigEntryBase Entry(string key) => _loaded.Plugin.Config.Single(e => e.Key == key);
 
@@ -79,7 +79,7 @@ public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
         Assert.Equal((104f, 2.5f, 2), (arbalest.m_damages.m_pierce, arbalest.m_attack.m_reloadTime, arbalest.m_triggerEffect.m_effectPrefabs.Length));
         Assert.Equal("arbalest_mat", PrefabManager.Instance.GetPrefab("CrossbowArbalest")!.GetComponent<MeshRenderer>().sharedMaterial.name);
 
-        var recipe = Host.Recipe();
+        var recipe = Host.WoodenCrossbowRecipe();
         Assert.False(recipe.m_enabled);
         Assert.Equal(("piece_workbench", 1), (recipe.m_craftingStation, recipe.m_minStationLevel));
         Assert.Equal(new[] { ("Wood", 10), ("FineWood", 5), ("YggdrasilWood", 2), ("Root", 2) }, recipe.m_resources.Select(r => (r.m_resItem, r.m_amount)));
@@ -104,10 +104,10 @@ public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
         var player = Host.Spawn(true);
 
         Host.PickUp(player, "$item_wood");
-        Assert.False(Host.Recipe().m_enabled);
+        Assert.False(Host.WoodenCrossbowRecipe().m_enabled);
 
         Host.PickUp(player, "$item_crossbow_ripper");
-        Assert.True(Host.Recipe().m_enabled);
+        Assert.True(Host.WoodenCrossbowRecipe().m_enabled);
         Assert.Contains("$item_woodencrossbow", player.m_knownRecipes);
     }
 
@@ -115,10 +115,10 @@ public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
     public void Spawning_unlocks_the_recipe_only_for_the_local_player_that_knows_a_listed_crossbow()
     {
         Host.Spawn(false, "$item_crossbow_arbalest");
-        Assert.False(Host.Recipe().m_enabled);
+        Assert.False(Host.WoodenCrossbowRecipe().m_enabled);
 
         var player = Host.Spawn(true, "$item_crossbow_arbalest");
-        Assert.True(Host.Recipe().m_enabled);
+        Assert.True(Host.WoodenCrossbowRecipe().m_enabled);
         Assert.Contains("$item_woodencrossbow", player.m_knownRecipes);
     }
 
