@@ -72,7 +72,7 @@ namespace WoodenCrossbow.Items
             var config = new ItemConfig
             {
                 Name = "$item_woodencrossbow",
-                Description = "$item_atgeir_wood_description",
+                Description = "$item_crossbow_arbalest_description",
                 CraftingStation = CraftingStations.Workbench,
                 MinStationLevel = 1
             };
