@@ -21,7 +21,7 @@ public sealed class LoadedPlugin
     public BepInEx.BaseUnityPlugin Plugin { get; }
 }
 
-public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
+public sealed class PluginTests : IClassFixture<LoadedPlugin>
 {
     private readonly LoadedPlugin _loaded;
 
@@ -30,8 +30,6 @@ public sealed class PluginTests : IClassFixture<LoadedPlugin>, IDisposable
         _loaded = loaded;
         Host.WoodenCrossbowRecipe().m_enabled = false;
     }
-
-    public void Dispose() => Host.WoodenCrossbowRecipe().m_enabled = false;
 
     private BepInEx.Configuration.ConfigEntryBase Entry(string key) => _loaded.Plugin.Config.Single(e => e.Key == key);
 
